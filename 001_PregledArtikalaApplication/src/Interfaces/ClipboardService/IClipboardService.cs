@@ -1,0 +1,7 @@
+namespace PregledArtikala.Application.Interfaces.ClipboardService
+{
+    public interface IClipboardService
+    {
+        void SetText(string text);
+    }
+}

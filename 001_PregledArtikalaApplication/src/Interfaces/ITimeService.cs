@@ -1,0 +1,7 @@
+namespace PregledArtikala.Application.Interfaces
+{
+    public interface ITimeService
+    {
+        Task<DateTime> GetUtcNow();
+    }
+}

@@ -1,0 +1,11 @@
+namespace PregledArtikala.Application.Repositories.PosSystemDb
+{
+    public interface IPosSystemCompanySettingsRepository
+    {
+        /// <summary>
+        /// The whole tuple is nullable, so callers test HasValue before reading it; its three
+        /// string fields are declared non-nullable.
+        /// </summary>
+        Task<(string CompanyName, string pcLocation, string Jib)?> GetOwnerInfoAsync();
+    }
+}

@@ -1,0 +1,11 @@
+namespace PregledArtikala.Application.Repositories.Settigs
+{
+    /// <summary>
+    /// TryRead has two levels of absence: the tuple itself may be null, and each field may be null
+    /// even when the tuple is present.
+    /// </summary>
+    public interface IPosSystemConfigReader
+    {
+        (string? connectionString, string? mainDatabasePath)? TryRead();
+    }
+}
