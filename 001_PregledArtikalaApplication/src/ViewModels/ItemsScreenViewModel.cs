@@ -90,7 +90,7 @@ public partial class ItemsScreenViewModel : ViewModelBase
             await Task.Delay(400);
 
             // Samo jedan DB hit
-            var items = await _articlesRepository.GetAllArticlesAsync();
+            var items = await _articlesRepository.GetAllArticlesAsync(CancellationToken.None);
 
             // Kompletan _allArticles bez podele
             _allArticles = await Task.Run(() => items.ToList());

@@ -23,7 +23,7 @@ namespace PregledArtikala.Application.ViewModels
     /// View model for one open table. It reloads the table's items whenever a SyncCompletedMessage
     /// arrives and unregisters itself from the messenger in Dispose.
     /// </summary>
-    public class OpenTablesDetailsScreenViewModel : ViewModelBase, IRecipient<SyncCompletedMessage>
+    public partial class OpenTablesDetailsScreenViewModel : ViewModelBase, IRecipient<SyncCompletedMessage>
     {
         private readonly IPosSystemOpenTablesDetailsRepository _detailsRepository;
         private readonly IOpenTablesScreenViewModelFactory _backFactory;
@@ -136,7 +136,7 @@ namespace PregledArtikala.Application.ViewModels
             {
                 IsBusy = true;
 
-                var items = (await _detailsRepository.GetOpenTableItemsDetails(_tableId)).ToList();
+                var items = (await _detailsRepository.GetOpenTableItemsDetails(_tableId, CancellationToken.None)).ToList();
 
                 // Both collections are cleared on every reload, so repeated sync messages replace
                 // the items rather than add duplicates.
@@ -211,7 +211,7 @@ namespace PregledArtikala.Application.ViewModels
                 // Printing is refused if any of these items was printed before, matched by item id
                 // or by split-reference id. This enforces printing only once.
                 var alreadyPrinted = await _localOpenTablesTrackingRepository
-                    .HasAnyPrintedItemAsync(currentStavkaIds, currentRazdvajanjeIds);
+                    .HasAnyPrintedItemAsync(currentStavkaIds, currentRazdvajanjeIds, CancellationToken.None);
 
                 if (alreadyPrinted)
                 {
@@ -253,7 +253,7 @@ namespace PregledArtikala.Application.ViewModels
 
                 // Items are locked before printing and confirmed only after PrintAsync returns. If
                 // printing throws, the catch runs and ConfirmPrintSuccess is skipped.
-                await _localOpenTablesTrackingRepository.LockItemsForPrinting(currentItems);
+                await _localOpenTablesTrackingRepository.LockItemsForPrinting(currentItems, CancellationToken.None);
 
                 await _receiptPrinter.PrintAsync(settings.PrinterName, settings.PaperWidthMm, _tableId,
                     printableItems, groupTotal, settings.HeaderText, settings.FooterText, settings.ItemsHeaderName);
@@ -261,7 +261,7 @@ namespace PregledArtikala.Application.ViewModels
                 // All current items are confirmed, including the zero-price ones that were not
                 // printed, so those cannot be printed later either.
                 var stavkaIds = currentItems.Select(x => x.StavkaId).ToList();
-                await _localOpenTablesTrackingRepository.ConfirmPrintSuccess(stavkaIds);
+                await _localOpenTablesTrackingRepository.ConfirmPrintSuccess(stavkaIds, CancellationToken.None);
 
                 _logger.LogInformation("[PRINT] Table {TableId} printed — {Count} items, total {Total:N2}, printer {Printer}",
                     _tableId, printableItems.Count, groupTotal, settings.PrinterName);

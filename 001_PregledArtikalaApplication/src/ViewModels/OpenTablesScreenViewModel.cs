@@ -15,7 +15,7 @@ namespace PregledArtikala.Application.ViewModels
     /// List of open tables. It is filled from the sync service's TablesRefreshed event, and both a
     /// SyncCompletedMessage and the load command trigger a refresh.
     /// </summary>
-    public class OpenTablesScreenViewModel : ViewModelBase, IRecipient<SyncCompletedMessage>
+    public partial class OpenTablesScreenViewModel : ViewModelBase, IRecipient<SyncCompletedMessage>
     {
         private readonly IOpenTableSyncService _syncService;
         private readonly NavigationStore _navigationStore;
@@ -71,7 +71,7 @@ namespace PregledArtikala.Application.ViewModels
                 IsBusy = true;
                 // There is a fixed half-second pause before every refresh.
                 await Task.Delay(500);
-                await _syncService.RefreshTablesAsync();
+                await _syncService.RefreshTablesAsync(CancellationToken.None);
             }
             catch (Exception ex)
             {

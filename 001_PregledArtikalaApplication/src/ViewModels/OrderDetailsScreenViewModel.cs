@@ -71,7 +71,7 @@ public partial class OrderDetailsScreenViewModel : ViewModelBase
             {
                 IsBusy = true;
                 DisplayRacunId = _racunId;
-                var loaded = await _localQueriesRepository.GetOrderDetailsByIdAsync(_racunId);
+                var loaded = await _localQueriesRepository.GetOrderDetailsByIdAsync(_racunId, CancellationToken.None);
                 // Clearing first lets this command run again, from the constructor, a refresh or
                 // PrintReceipt, without duplicating rows.
                 OrderDetails.Clear();
@@ -108,7 +108,7 @@ public partial class OrderDetailsScreenViewModel : ViewModelBase
 
                 // The already-printed check runs before anything is sent to the printer, which
                 // keeps each receipt to a single print.
-                var canOrderBePrinted = await _localOrdersTrackingRepository.CanOrderBePrinted(_racunId);
+                var canOrderBePrinted = await _localOrdersTrackingRepository.CanOrderBePrinted(_racunId, CancellationToken.None);
                 if (canOrderBePrinted == false)
                 {
                     _logger.LogWarning("[PRINT] Blocked — receipt {RacunId} already printed", _racunId);
@@ -129,7 +129,7 @@ public partial class OrderDetailsScreenViewModel : ViewModelBase
 
                 // The order is marked printed only after PrintAsync returns. If printing throws,
                 // this line is skipped and the order can still be printed later.
-                await _localOrdersTrackingRepository.PrintOrderAndChangeStatus(_racunId);
+                await _localOrdersTrackingRepository.PrintOrderAndChangeStatus(_racunId, CancellationToken.None);
 
                 _logger.LogInformation("[PRINT] Receipt {RacunId} printed successfully", _racunId);
             }

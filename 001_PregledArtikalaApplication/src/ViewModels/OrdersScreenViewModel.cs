@@ -79,7 +79,7 @@ public partial class OrdersScreenViewModel : ViewModelBase, IRecipient<SyncCompl
                     // calling thread while it runs.
                     var result = await Task.Run(async () =>
                     {
-                        return await _localQueriesRepository.GetOrderSummariesAsync();
+                        return await _localQueriesRepository.GetOrderSummariesAsync(CancellationToken.None);
                     });
 
                     // The list is cleared only after the query succeeds, so a failed load leaves

@@ -77,7 +77,7 @@ public partial class RegisterHwIdViewModel : ViewModelBase
             // The key is trimmed before sending. The fingerprint is the same value read once in
             // the constructor.
             var state = await _licenseService.ActivateWithKeyAsync(LicenseKey.Trim(), HardwareId);
-            if (state == LicenseState.Active)
+            if (state == LicenseState.RegisteredValid)
             {
                 StatusMessage = "✅ License activated successfully!";
                 IsSuccess = true;

@@ -6,6 +6,6 @@ namespace PregledArtikala.Application.Repositories.PosSystemDb
         /// The whole tuple is nullable, so callers test HasValue before reading it; its three
         /// string fields are declared non-nullable.
         /// </summary>
-        Task<(string CompanyName, string pcLocation, string Jib)?> GetOwnerInfoAsync();
+        Task<(string LocationName, string PIB, string PrinterName)?> GetOwnerInfoAsync();
     }
 }

@@ -6,6 +6,6 @@ namespace PregledArtikala.Application.Repositories.Settigs
     /// </summary>
     public interface IPosSystemConfigReader
     {
-        (string? connectionString, string? mainDatabasePath)? TryRead();
+        (string? Server, string? Database)? TryRead();
     }
 }

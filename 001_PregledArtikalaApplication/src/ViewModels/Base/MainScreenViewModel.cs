@@ -121,7 +121,7 @@ namespace PregledArtikala.Application.ViewModels.Base
                     var ownerInfo = await _posSystemSettingsRepo.GetOwnerInfoAsync();
                     if(ownerInfo.HasValue)
                     {
-                        await _localSettingsRepo.InitializeSettingsAsync(initialLocationCode: ownerInfo.Value.LocationCode);
+                        await _localSettingsRepo.InitializeSettingsAsync(printerName: ownerInfo.Value.PrinterName);
                     }
                 }
 

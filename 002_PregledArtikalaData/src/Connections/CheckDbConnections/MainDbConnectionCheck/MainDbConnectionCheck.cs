@@ -29,7 +29,7 @@ namespace PregledArtikala.Data.Connections.CheckDbConnections.MainDbConnectionCh
 
         #endregion
 
-        public async Task<(bool Connected, string DatabaseName)> GetCurrentDatabaseNameAsync(string connectionStringOverride = null)
+        public async Task<(bool ok, string dbName)> GetCurrentDatabaseNameAsync(string connectionStringOverride = null)
         {
             // Select correct connection string:
             string connectionString = connectionStringOverride ?? _dbSettings.MainAppDbConnectionString;

@@ -27,7 +27,7 @@ namespace PregledArtikala.Data.Connections.CheckDbConnections.POSSystemConnectio
 
         #endregion
 
-        public async Task<(bool Connected, string DatabaseName)> GetCurrentDatabaseNameAsync(
+        public async Task<(bool ok, string dbName)> GetCurrentDatabaseNameAsync(
             string connectionStringOverride = null)
         {
             using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(_timeoutSeconds));
