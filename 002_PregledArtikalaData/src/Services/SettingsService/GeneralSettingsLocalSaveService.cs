@@ -11,6 +11,8 @@ public class GeneralSettingsLocalSaveService : IGeneralSettingsLocalSaveService
     private readonly string _appDataFolder;
     private readonly string _jsonPath;
 
+    public string SettingsFilePath => _jsonPath;
+
     public GeneralSettingsLocalSaveService(IDatabaseConnectionSettings dbSettings)
     {
         _dbSettings = dbSettings;
