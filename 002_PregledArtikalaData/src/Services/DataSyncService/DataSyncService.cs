@@ -1,8 +1,10 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging;
 using PregledArtikala.Application.CreateDbConnections.MainAppDbConnection;
 using PregledArtikala.Application.CreateDbConnections.posSystemDbConnection;
 using PregledArtikala.Application.Interfaces;
 using PregledArtikala.Application.Interfaces.DataSyncService;
+using PregledArtikala.Application.Messages;
 using PregledArtikala.Application.Repositories.MainDb;
 using PregledArtikala.Application.Repositories.PosSystemDb;
 using PregledArtikala.Entity.Models.POSSystem;
@@ -146,19 +148,27 @@ namespace PregledArtikala.Data.Services.DataSyncService
                 // call does not hold.
                 lockAcquired = true;
 
-                // Articles run before waiters and each step awaits the previous one; an exception
-                // in articles skips the waiters for this round.
+                // Articles, waiters, receipts and receipt lines run in that order and each step
+                // awaits the previous one; an exception in one step skips the later ones for this
+                // round.
                 var articlesList = await SyncArticlesAsync(ct).ConfigureAwait(false);
 
                 var waitersList = await SyncWaitersAsync(ct).ConfigureAwait(false);
 
-                // The "no new data" message is sent only when both steps copied nothing; any
+                var ordersList = await SyncOrdersAsync(ct).ConfigureAwait(false);
+
+                var orderDetailsList = await SyncOrdersDetailsAsync(ct).ConfigureAwait(false);
+
+                // The "no new data" message is sent only when every step copied nothing; any
                 // copied row already produced its own message.
-                if(articlesList.Count == 0  &&  waitersList.Count == 0)
+                if(articlesList.Count == 0  &&  waitersList.Count == 0 && ordersList.Count == 0 && orderDetailsList.Count == 0)
                 {
                     DataUpdated?.Invoke("No new data to sync.");
                     
                 }
+
+                // The screens that show synced data reload when a round has completed.
+                WeakReferenceMessenger.Default.Send(new SyncCompletedMessage());
 
 
             }

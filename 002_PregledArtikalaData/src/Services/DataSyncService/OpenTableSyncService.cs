@@ -62,7 +62,7 @@ namespace PregledArtikala.Data.Services.DataSyncService
                 bool isAdmin = _sessionService.IsAdmin;
 
                 //Get Snapshot ONLY from POSSystem5DB
-                var newTables = (await _posSystemRepo.GetOpenTablesAsync(userId, true, ct)).ToList();
+                var newTables = (await _posSystemRepo.GetOpenTablesAsync(userId, isAdmin, ct)).ToList();
                 // Subscribers get a complete snapshot every tick, not a change set, and are called
                 // on the background thread.
                 TablesRefreshed?.Invoke(newTables);
