@@ -4,6 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 PORT="${STANDIN_PORT:-14330}"
+# The user settings folder (LocalApplicationData) must exist, or .NET reports it as "".
+mkdir -p "${XDG_DATA_HOME:-$HOME/.local/share}"
 dotnet build PregledArtikala.slnx -v q -nologo >&2
 dotnet stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll "$PORT" .standin-data TillDb >&2 &
 STANDIN=$!
