@@ -6,6 +6,6 @@ namespace PregledArtikala.Application.Interfaces.Initialization
         /// Ensures the DB specified by connectionString exists and has the latest schema.
         /// Prefers attaching mdf files from dbFilesFolder (must contain .mdf and .ldf), else creates the database.
         /// </summary>
-        Task EnsureCreatedOrAttachedAsync(string connectionStringOverride, string dbFilesFolder, CancellationToken ct = default);
+        Task EnsureCreatedOrAttachedAsync(string? connectionStringOverride, string dbFilesFolder, CancellationToken ct = default);
     }
 }
