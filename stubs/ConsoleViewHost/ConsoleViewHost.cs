@@ -40,12 +40,12 @@ namespace PregledArtikala.Host.Stubs
         public int Run(Func<MainScreenViewModel> createMain, TextReader input)
         {
             using var ui = new UiDispatcher();
-            _main = ui.Invoke(() =>
+            var main = ui.Invoke(() =>
             {
-                var main = createMain();
-                main.PropertyChanged += (_, e) => OnMainChanged(e.PropertyName);
+                _main = createMain();
+                _main.PropertyChanged += (_, e) => OnMainChanged(e.PropertyName);
                 OnMainChanged(nameof(MainScreenViewModel.CurrentRootViewModel));
-                return main;
+                return _main;
             });
 
             for (var line = input.ReadLine(); line != null && line.Trim() != "exit"; line = input.ReadLine())
@@ -61,7 +61,7 @@ namespace PregledArtikala.Host.Stubs
                 ui.Invoke(() => { PrintScreen(); return 0; });
             }
 
-            ui.Invoke(() => { _main.Dispose(); return 0; });
+            ui.Invoke(() => { main.Dispose(); return 0; });
             return 0;
         }
 
