@@ -16,7 +16,11 @@ namespace PregledArtikala.Host.Stubs
             var c = CultureInfo.InvariantCulture;
             var text = new StringBuilder();
             void Line(string s) => text.AppendLine(s.Length > width ? s[..width] : s);
-            void Columns(string left, string right) => Line(left.PadRight(width - right.Length - 1)[..Math.Max(0, width - right.Length - 1)] + " " + right);
+            void Columns(string left, string right)
+            {
+                int room = Math.Max(0, width - right.Length - 1);
+                Line((left.Length > room ? left[..room] : left.PadRight(room)) + " " + right);
+            }
 
             Line(Center(headerText, width));
             Line($"#{orderId}  {DateTime.Now:dd.MM.yyyy HH:mm}");
@@ -24,8 +28,7 @@ namespace PregledArtikala.Host.Stubs
             if (!string.IsNullOrEmpty(itemsHeaderName)) Line(itemsHeaderName);
             foreach (var item in items)
             {
-                Columns($"{item.Kolicina} x {item.NazivArtikla}", item.UkupnaCena.ToString("N2", c));
-                Line($"   @ {item.PojedinacnaCena.ToString("N2", c)}");
+                Columns($"{item.Kolicina} x {item.NazivArtikla} @ {item.PojedinacnaCena.ToString("N2", c)}", item.UkupnaCena.ToString("N2", c));
             }
             Line(new string('-', width));
             Columns("TOTAL", total.ToString("N2", c));
