@@ -167,7 +167,7 @@ internal sealed class Session(Databases databases, string database)
             if (rpc) { w.ReturnStatus(0); w.Done(0xFE, 0, 0xE0, 0); }
             else w.Done(0xFD, 0, 0, 0);
         }
-        catch (Exception ex) when (ex is SqlError or SqliteException or FormatException or InvalidCastException)
+        catch (Exception ex)
         {
             w.Error(ex is SqlError e ? e.Number : 50000, ex.Message);
             w.Done(rpc ? (byte)0xFE : (byte)0xFD, 0x0002, 0, 0);
@@ -268,8 +268,9 @@ internal sealed class Session(Databases databases, string database)
         foreach (Match p in Regex.Matches(text, @"(?<!@)@(\w+)"))
         {
             var name = p.Groups[1].Value;
-            if (cmd.Parameters.Contains("@" + name)) continue;
-            if (!parameters.TryGetValue(name, out var value)) throw new SqlError(137, $"Must declare the scalar variable \"@{name}\".");
+            // A name that no parameter has may stand inside a string literal; SQLite reports a
+            // parameter that is really missing.
+            if (cmd.Parameters.Contains("@" + name) || !parameters.TryGetValue(name, out var value)) continue;
             cmd.Parameters.AddWithValue("@" + name, TokenWriter.ToSqlite(value));
         }
         return cmd;
@@ -339,7 +340,7 @@ internal sealed class Session(Databases databases, string database)
             }
             w.Done(0xFD, 0x0010, 0xC3, inserted);
         }
-        catch (Exception ex) when (ex is SqlError or SqliteException)
+        catch (Exception ex)
         {
             w.Error(ex is SqlError e ? e.Number : 4861, ex.Message);
             w.Done(0xFD, 0x0002, 0, 0);

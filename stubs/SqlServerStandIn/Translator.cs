@@ -9,7 +9,7 @@ internal static class Translator
     private const RegexOptions I = RegexOptions.IgnoreCase;
     private static readonly Regex LiteralOrComment = new(@"N?'(?:[^']|'')*'|--[^\r\n]*|/\*[\s\S]*?\*/");
     private static readonly Regex Placeholder = new(@"§(\d+)§");
-    private static readonly string[] StringFunctions = ["substring", "substr", "tsql_right", "tsql_left", "ltrim", "rtrim", "upper", "lower", "replace", "ifnull", "coalesce"];
+    private static readonly string[] StringFunctions = ["substring", "substr", "tsql_right", "tsql_left", "ltrim", "rtrim", "upper", "lower", "replace"];
 
     /// <summary>
     /// Removes comments, puts each string literal aside as §n§ (so no rule touches its text) and
