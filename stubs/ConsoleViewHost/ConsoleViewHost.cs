@@ -65,9 +65,9 @@ namespace PregledArtikala.Host.Stubs
             return 0;
         }
 
-        private object? Shell => _main?.CurrentRootViewModel as ShellViewModel;
+        private ShellViewModel? Shell => _main?.CurrentRootViewModel as ShellViewModel;
 
-        private object? Screen => (Shell as ShellViewModel)?.CurrentViewModel ?? (object?)_main?.CurrentRootViewModel;
+        private object? Screen => Shell?.CurrentViewModel ?? (object?)_main?.CurrentRootViewModel;
 
         private void OnMainChanged(string? property)
         {
@@ -75,7 +75,7 @@ namespace PregledArtikala.Host.Stubs
                 Print($"[{property}] {(property == nameof(MainScreenViewModel.DbName) ? _main!.DbName : _main!.LastSyncMessage)}");
             if (property != nameof(MainScreenViewModel.CurrentRootViewModel)) return;
             if (_watchedShell != null) _watchedShell.PropertyChanged -= OnShellChanged;
-            _watchedShell = Shell as INotifyPropertyChanged;
+            _watchedShell = Shell;
             if (_watchedShell != null) _watchedShell.PropertyChanged += OnShellChanged;
             OnShellChanged(null, new PropertyChangedEventArgs(nameof(ShellViewModel.CurrentViewModel)));
         }
@@ -152,10 +152,10 @@ namespace PregledArtikala.Host.Stubs
             }
 
             var parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            var target = new[] { screen, Shell }.FirstOrDefault(t => t?.GetType().GetProperty(parts[0] + "Command",
-                BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase) != null)
-                ?? throw new InvalidOperationException($"There is no command {parts[0]} here.");
-            var commandProperty = target.GetType().GetProperty(parts[0] + "Command", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)!;
+            var (target, commandProperty) = new[] { screen, Shell }
+                .Select(t => (Target: t, Property: t?.GetType().GetProperty(parts[0] + "Command", BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)))
+                .FirstOrDefault(c => c.Property != null);
+            if (commandProperty == null) throw new InvalidOperationException($"There is no command {parts[0]} here.");
             var command = (ICommand)commandProperty.GetValue(target)!;
             object? parameter = null;
             if (parts.Length > 1)

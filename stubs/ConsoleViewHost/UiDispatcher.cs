@@ -33,12 +33,6 @@ namespace PregledArtikala.Host.Stubs
             catch (InvalidOperationException) { }
         }
 
-        public override void Send(SendOrPostCallback d, object? state)
-        {
-            if (Thread.CurrentThread == _thread) d(state);
-            else Invoke(() => { d(state); return 0; });
-        }
-
         /// <summary>Runs func on the UI thread and waits for its result.</summary>
         public T Invoke<T>(Func<T> func)
         {

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn;
 
-internal enum Kind { Int, BigInt, TinyInt, Bit, Decimal, Float, DateTime, DateTime2, Date, Guid, NVarChar }
+internal enum Kind { Int, BigInt, TinyInt, Bit, Decimal, Float, DateTime, Date, Guid, NVarChar }
 
 /// <summary>A result column: its name, SQL Server type and (for decimals) scale.</summary>
 internal sealed record Column(string Name, Kind Kind, byte Scale = 0, bool Identity = false, bool Max = false)
@@ -30,7 +30,6 @@ internal sealed record Column(string Name, Kind Kind, byte Scale = 0, bool Ident
             return new(name, Kind.Decimal, m.Success ? byte.Parse(m.Groups[1].Value) : (byte)(d.Contains("MONEY") ? 4 : 0));
         }
         if (d.Contains("FLOA") || d.Contains("REAL") || d.Contains("DOUB")) return new(name, Kind.Float);
-        if (d.Contains("DATETIME2")) return new(name, Kind.DateTime2);
         if (d.Contains("DATETIME")) return new(name, Kind.DateTime);
         if (d.StartsWith("DATE")) return new(name, Kind.Date);
         if (d.Contains("UNIQUEIDENTIFIER")) return new(name, Kind.Guid);
@@ -111,7 +110,6 @@ internal sealed class TokenWriter
                 case Kind.Float: _w.Write((byte)0x6D); _w.Write((byte)8); break;
                 case Kind.Decimal: _w.Write((byte)0x6A); _w.Write((byte)17); _w.Write((byte)38); _w.Write(c.Scale); break;
                 case Kind.DateTime: _w.Write((byte)0x6F); _w.Write((byte)8); break;
-                case Kind.DateTime2: _w.Write((byte)0x2A); _w.Write((byte)7); break;
                 case Kind.Date: _w.Write((byte)0x28); break;
                 case Kind.Guid: _w.Write((byte)0x24); _w.Write((byte)16); break;
                 default: _w.Write((byte)0xE7); _w.Write((ushort)(c.Max ? 0xFFFF : 8000)); _w.Write(Collation); break;
@@ -157,15 +155,6 @@ internal sealed class TokenWriter
                 var dt = ToDateTime(v);
                 _w.Write((byte)8); _w.Write((dt.Date - Epoch1900).Days);
                 _w.Write((uint)Math.Round(dt.TimeOfDay.TotalMilliseconds * 0.3));
-                break;
-            }
-            case Kind.DateTime2:
-            {
-                var dt = ToDateTime(v);
-                _w.Write((byte)8);
-                var ticks = dt.TimeOfDay.Ticks;
-                for (int i = 0; i < 5; i++) _w.Write((byte)(ticks >> (8 * i)));
-                Days3(dt);
                 break;
             }
             case Kind.Date: _w.Write((byte)3); Days3(ToDateTime(v)); break;
