@@ -64,10 +64,14 @@ public class JobTests
         var shell = await app.LoginAsync(main, "2222");
         var orders = await app.NavigateAsync<OrdersScreenViewModel>(shell, s => s.NavigateToOrdersCommand);
         await app.Until(() => orders.Orders.Count == 1);
+        var uiThread = app.OnUi(() => Environment.CurrentManagedThreadId);
+        var changeThreads = new List<int>();
+        orders.Orders.CollectionChanged += (_, _) => { lock (changeThreads) changeThreads.Add(Environment.CurrentManagedThreadId); };
         app.Till("INSERT INTO tblRacuni VALUES (4, GETDATE(), 504, 1, 1, 0); INSERT INTO tblRacunDetalji VALUES (3, 4, 3, 1, 250, 0);");
         await app.Get<IDataSyncService>().PerformSyncAsync();
 
         await app.Until(() => orders.Orders.Count == 2 && orders.Orders[0].RacunId == 4 && orders.Orders[0].UkupnaCena == 250);
+        lock (changeThreads) Assert.All(changeThreads, id => Assert.Equal(uiThread, id));
     }
 
     [Fact]

@@ -41,6 +41,7 @@ namespace PregledArtikala.Data.Services.DataSyncService
         /// </summary>
         private readonly SemaphoreSlim _syncLock = new(1, 1);
         private readonly Lock _startLock = new();
+        private SynchronizationContext? _syncContext;
 
         public event Action<string>? DataUpdated;
 
@@ -83,6 +84,7 @@ namespace PregledArtikala.Data.Services.DataSyncService
                 }
 
                 _cts = new CancellationTokenSource();
+                _syncContext = SynchronizationContext.Current;
                 // The task is not awaited; failures inside the loop are caught there and reported
                 // through DataUpdated instead.
                 _ = Task.Run(() => RunTimerAsync(_cts.Token), _cts.Token);
@@ -167,8 +169,11 @@ namespace PregledArtikala.Data.Services.DataSyncService
                     
                 }
 
-                // The screens that show synced data reload when a round has completed.
-                WeakReferenceMessenger.Default.Send(new SyncCompletedMessage());
+                // The screens that show synced data reload when a round has completed; the message
+                // goes to the context StartBackgroundSync was called on (the UI thread), else is
+                // sent on this thread.
+                SendOrPostCallback send = _ => WeakReferenceMessenger.Default.Send(new SyncCompletedMessage());
+                if (_syncContext is null) send(null); else _syncContext.Post(send, null);
 
 
             }
