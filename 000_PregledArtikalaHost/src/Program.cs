@@ -1,11 +1,13 @@
 using Microsoft.Extensions.DependencyInjection;
 using PregledArtikala.Application.Interfaces.Initialization;
+using PregledArtikala.Application.Interfaces.LocalisationService;
 using PregledArtikala.Application.ViewModels.Base;
 using PregledArtikala.Host;
 using PregledArtikala.Host.Stubs;
 
 var settings = CompositionRoot.LoadSettings();
 using var services = new ServiceCollection().AddPregledArtikala(settings).BuildServiceProvider();
+services.GetRequiredService<ILocalizationService>().SetLanguage(settings.Language);
 var viewHost = services.GetRequiredService<ConsoleViewHost>();
 
 try
