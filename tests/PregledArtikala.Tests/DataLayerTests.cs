@@ -76,6 +76,22 @@ public class DataLayerTests
     }
 
     [Fact]
+    public async Task WatermarksAndBulkInserts_ReportAnUnreachableDatabase()
+    {
+        using var app = new TestApp();
+        app.Settings.MainAppDbConnectionString = app.ConnectionString("PregledArtikalaDb", TestApp.FreePort());
+
+        await Assert.ThrowsAsync<SqlException>(() => app.Get<ILocalArticlesRepository>().GetMaxArticleIdAsync());
+        await Assert.ThrowsAsync<SqlException>(() => app.Get<ILocalWaitersRepository>().GetMaxUserIdAsync());
+        await Assert.ThrowsAsync<SqlException>(() => app.Get<ILocalOrderRepository>().GetMaxRacunIdAsync());
+        await Assert.ThrowsAsync<SqlException>(() => app.Get<ILocalOrderDetailsRepository>().GetMaxStavkaIdAsync());
+        await Assert.ThrowsAsync<SqlException>(() => app.Get<ILocalArticlesRepository>().BulkInsertArticlesAsync([new POSSystemArticles { ArtikalId = 7 }]));
+        await Assert.ThrowsAsync<SqlException>(() => app.Get<ILocalWaitersRepository>().BulkInsertWaitersAsync([new POSSystemWaiters { UserID = 4 }]));
+        await Assert.ThrowsAsync<SqlException>(() => app.Get<ILocalOrderRepository>().BulkInsertOrdersAsync([new POSSystemOrder { RacunId = 12 }]));
+        await Assert.ThrowsAsync<SqlException>(() => app.Get<ILocalOrderDetailsRepository>().BulkInsertOrdersDetailsAsync([new POSSystemOrderDetails { StavkaId = 30 }]));
+    }
+
+    [Fact]
     public async Task PrintedTotals_AreSplitIntoTodayAndYesterday_CountingPrintBatches()
     {
         using var app = new TestApp();

@@ -72,6 +72,11 @@ public class JobTests
 
         await app.Until(() => orders.Orders.Count == 2 && orders.Orders[0].RacunId == 4 && orders.Orders[0].UkupnaCena == 250);
         lock (changeThreads) Assert.All(changeThreads, id => Assert.Equal(uiThread, id));
+
+        // The main database cannot be reached: the round reports a failure, not copied rows.
+        app.Settings.MainAppDbConnectionString = app.ConnectionString("PregledArtikalaDb", TestApp.FreePort());
+        await app.Get<IDataSyncService>().PerformSyncAsync();
+        await app.Until(() => main.LastSyncMessage == "Sync failed, will retry.");
     }
 
     [Fact]

@@ -17,8 +17,8 @@ namespace PregledArtikala.Data.Repositories.MainDb
         }
 
         /// <summary>
-        /// Returns the highest stored article id to use as a sync watermark; 0 both for an empty
-        /// table and on any non-cancellation error, which makes the next sync start from the
+        /// Returns the highest stored article id to use as a sync watermark; 0 for an empty
+        /// table. Errors reach the caller, so a failed read never restarts the sync from the
         /// beginning.
         /// </summary>
         public async Task<int> GetMaxArticleIdAsync(CancellationToken ct = default)
@@ -38,7 +38,7 @@ namespace PregledArtikala.Data.Repositories.MainDb
             }
             catch (Exception)
             {
-                return 0;
+                throw;
             }
         }
 
@@ -106,12 +106,13 @@ namespace PregledArtikala.Data.Repositories.MainDb
             }
             catch (OperationCanceledException)
             {
-                // Cancellation propagates; any other failure is swallowed, so callers cannot tell
-                // a failed copy from a successful one.
+                // Cancellation and any other failure propagate, so callers can tell a failed copy
+                // from a successful one.
                 throw;
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }

@@ -17,8 +17,8 @@ public class LocalOrderDetailsRepository:ILocalOrderDetailsRepository
     }
 
     /// <summary>
-    /// Returns the highest stored ItemId, or 0 when the table is empty; any failure other than
-    /// cancellation also yields 0, so callers cannot tell "no rows" from "query failed".
+    /// Returns the highest stored ItemId, or 0 when the table is empty; a failed query reaches the
+    /// caller, so "no rows" and "query failed" stay apart.
     /// </summary>
     public async Task<int> GetMaxStavkaIdAsync(CancellationToken ct = default)
     {
@@ -40,14 +40,13 @@ public class LocalOrderDetailsRepository:ILocalOrderDetailsRepository
         }
         catch (Exception)
         {
-            return 0;
+            throw;
         }
     }
 
     /// <summary>
     /// Appends order lines to dbo.LocalOrderDetails in one bulk copy; null or empty input is a
-    /// no-op, and any non-cancellation failure is swallowed, so nothing signals a partial or failed
-    /// load.
+    /// no-op, and any failure reaches the caller.
     /// </summary>
     public async Task BulkInsertOrdersDetailsAsync(
         IEnumerable<POSSystemOrderDetails>? orderDetails,
@@ -136,6 +135,7 @@ public class LocalOrderDetailsRepository:ILocalOrderDetailsRepository
         }
         catch (Exception)
         {
+            throw;
         }
     }
 }

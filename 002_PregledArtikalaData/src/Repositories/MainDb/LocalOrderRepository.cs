@@ -18,7 +18,7 @@ public class LocalOrderRepository:ILocalOrderRepository
     }
 
     /// <summary>
-    /// Returns the highest stored ReceiptId, or 0 for an empty table or any non-cancellation error.
+    /// Returns the highest stored ReceiptId, or 0 for an empty table; errors reach the caller.
     /// </summary>
     public async Task<int> GetMaxRacunIdAsync(CancellationToken ct = default)
     {
@@ -40,13 +40,13 @@ public class LocalOrderRepository:ILocalOrderRepository
         }
         catch (Exception)
         {
-            return 0;
+            throw;
         }
     }
 
     /// <summary>
-    /// Appends orders to dbo.LocalOrders; null or empty input does nothing, and errors other than
-    /// cancellation are silently dropped.
+    /// Appends orders to dbo.LocalOrders; null or empty input does nothing, and errors reach the
+    /// caller.
     /// </summary>
     public async Task BulkInsertOrdersAsync(
         IEnumerable<POSSystemOrder>? orders,
@@ -133,6 +133,7 @@ public class LocalOrderRepository:ILocalOrderRepository
         }
         catch (Exception)
         {
+            throw;
         }
     }
 }

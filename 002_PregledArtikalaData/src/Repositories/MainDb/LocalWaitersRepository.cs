@@ -18,7 +18,7 @@ public class LocalWaitersRepository:ILocalWaitersRepository
     }
 
     /// <summary>
-    /// Highest stored UserID, or 0 when empty or on any non-cancellation error.
+    /// Highest stored UserID, or 0 when empty; errors reach the caller.
     /// </summary>
     public async Task<int> GetMaxUserIdAsync(CancellationToken ct = default)
     {
@@ -40,13 +40,13 @@ public class LocalWaitersRepository:ILocalWaitersRepository
         }
         catch (Exception)
         {
-            return 0;
+            throw;
         }
     }
 
     /// <summary>
-    /// Appends waiters to dbo.LocalWaiters as given; null or empty input is skipped and
-    /// non-cancellation errors are swallowed.
+    /// Appends waiters to dbo.LocalWaiters as given; null or empty input is skipped and errors
+    /// reach the caller.
     /// </summary>
     public async Task BulkInsertWaitersAsync(
         IEnumerable<POSSystemWaiters>? waiters,
@@ -123,6 +123,7 @@ public class LocalWaitersRepository:ILocalWaitersRepository
         }
         catch (Exception)
         {
+            throw;
         }
     }
 }
