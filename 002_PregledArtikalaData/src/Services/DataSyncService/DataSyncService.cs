@@ -87,7 +87,8 @@ namespace PregledArtikala.Data.Services.DataSyncService
                 _syncContext = SynchronizationContext.Current;
                 // The task is not awaited; failures inside the loop are caught there and reported
                 // through DataUpdated instead.
-                _ = Task.Run(() => RunTimerAsync(_cts.Token), _cts.Token);
+                var token = _cts.Token;
+                _ = Task.Run(() => RunTimerAsync(token), token);
                 _logger.LogInformation("[SYNC] Background sync started.");
             }
         }

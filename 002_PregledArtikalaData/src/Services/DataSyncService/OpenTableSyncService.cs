@@ -35,7 +35,9 @@ namespace PregledArtikala.Data.Services.DataSyncService
             // A second start is a no-op while a loop is running.
             if (_cts != null) return;
             _cts = new CancellationTokenSource();
-            _ = Task.Run(() => RunLoopAsync(_cts.Token));
+            // The loop gets this start's token, not whatever the field holds when it runs.
+            var token = _cts.Token;
+            _ = Task.Run(() => RunLoopAsync(token));
         }
 
         private async Task RunLoopAsync(CancellationToken ct)
