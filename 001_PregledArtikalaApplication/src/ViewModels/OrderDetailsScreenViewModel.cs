@@ -41,8 +41,13 @@ public partial class OrderDetailsScreenViewModel : ViewModelBase
             _appSession = appSession;
             _logger = logger;
             // The load is started without being awaited, so the constructor returns before any
-            // rows arrive and the screen fills in once the query completes.
-            LoadDetailsAsync();
+            // rows arrive and the screen fills in once the query completes; a failed load is
+            // logged and shown.
+            LoadDetailsAsync().ContinueWith(t =>
+            {
+                _logger.LogError(t.Exception, "[ORDER-DETAILS] Failed to load receipt {RacunId}", _racunId);
+                _alertService.ShowAlert("Error loading receipt items.");
+            }, TaskContinuationOptions.OnlyOnFaulted | TaskContinuationOptions.ExecuteSynchronously);
         }
 
         public override void Dispose()
@@ -123,6 +128,8 @@ public partial class OrderDetailsScreenViewModel : ViewModelBase
                 if (OrderDetails.Count == 0)
                 {
                     await LoadDetailsAsync();
+                    // The load's finally cleared the busy flag, and printing is still to come.
+                    IsBusy = true;
                 }
 
                 await _receiptPrinter.PrintAsync(settings.PrinterName, settings.PaperWidthMm, _racunId, OrderDetails, UkupnaSuma, settings.HeaderText, settings.FooterText, settings.ItemsHeaderName);
