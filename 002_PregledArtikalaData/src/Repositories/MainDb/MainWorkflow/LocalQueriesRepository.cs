@@ -17,8 +17,8 @@ public class LocalQueriesRepository: ILocalQueriesRepository
     }
     
     /// <summary>
-    /// Lines of one receipt sorted by article name; an error other than cancellation returns an
-    /// empty list, same as an unknown receipt.
+    /// Lines of one receipt sorted by article name; an unknown receipt gives an empty list, and
+    /// errors reach the caller.
     /// </summary>
     public async Task<List<LocalDbOrderDetails>> GetOrderDetailsByIdAsync
         (int racunId, CancellationToken ct)
@@ -60,13 +60,12 @@ public class LocalQueriesRepository: ILocalQueriesRepository
         }
         catch (Exception)
         {
-            return new List<LocalDbOrderDetails>();
+            throw;
         }
     }
 
     /// <summary>
-    /// Newest orders first, each with its print state; on a non-cancellation error the result is
-    /// empty.
+    /// Newest orders first, each with its print state; errors reach the caller.
     /// </summary>
     public async Task<IEnumerable<OrderSummaryDTO>> GetOrderSummariesAsync(CancellationToken ct)
     {
@@ -100,7 +99,7 @@ public class LocalQueriesRepository: ILocalQueriesRepository
         }
         catch (Exception)
         {
-            return Enumerable.Empty<OrderSummaryDTO>();
+            throw;
         }
     }
 }
