@@ -38,9 +38,9 @@ namespace PregledArtikala.Application.ViewModels
             _totalRepository = totalRepository;
             _userSessionService = userSessionService;
             _logger = logger;
-            // This is not awaited; the first load starts at construction and logs its own
-            // failures.
-            LoadAsync();
+            // This is not awaited; the first load starts at construction, through the command so
+            // that the view cannot start a second, overlapping load, and logs its own failures.
+            LoadCommand.Execute(null);
         }
         #endregion
 
@@ -65,10 +65,6 @@ namespace PregledArtikala.Application.ViewModels
                 {
                     Totals.Add(item);
                 }
-
-                // HasNoTotals is derived from Totals, and collection changes do not raise it, so
-                // it is announced after the refill.
-                OnPropertyChanged(nameof(HasNoTotals));
             }
             catch (Exception ex)
             {
@@ -76,6 +72,9 @@ namespace PregledArtikala.Application.ViewModels
             }
             finally
             {
+                // HasNoTotals is derived from Totals, and collection changes do not raise it, so
+                // it is announced when the load ends, also after a failed one that left it empty.
+                OnPropertyChanged(nameof(HasNoTotals));
                 IsBusy = false;
             }
         }
