@@ -24,16 +24,16 @@ public partial class OrderDetailsScreenViewModel : ViewModelBase
         private readonly ILogger<OrderDetailsScreenViewModel> _logger;
         private readonly int _racunId;
         private readonly NavigationStore _navigationStore;
-        private readonly IOrdersScreenViewModelFactory _orderScreeViewModelFactory;
+        private readonly IOrdersScreenViewModelFactory _ordersScreenViewModelFactory;
         private readonly IAlertService _alertService;
         private readonly IAppSession _appSession;
 
-        public OrderDetailsScreenViewModel(ILocalQueriesRepository localQueriesRepository, int racunId, NavigationStore navigationStore, IOrdersScreenViewModelFactory orderScreeViewModelFactory, ILocalOrdersTrackingRepository localOrdersTrackingRepository, IAlertService alertService, IAppSettingsRepository appSettingsRepository, IReceiptPrinter receiptPrinter, IAppSession appSession, ILogger<OrderDetailsScreenViewModel> logger)
+        public OrderDetailsScreenViewModel(ILocalQueriesRepository localQueriesRepository, int racunId, NavigationStore navigationStore, IOrdersScreenViewModelFactory ordersScreenViewModelFactory, ILocalOrdersTrackingRepository localOrdersTrackingRepository, IAlertService alertService, IAppSettingsRepository appSettingsRepository, IReceiptPrinter receiptPrinter, IAppSession appSession, ILogger<OrderDetailsScreenViewModel> logger)
         {
             _localQueriesRepository = localQueriesRepository;
             _racunId = racunId;
             _navigationStore = navigationStore;
-            _orderScreeViewModelFactory = orderScreeViewModelFactory;
+            _ordersScreenViewModelFactory = ordersScreenViewModelFactory;
             _localOrdersTrackingRepository = localOrdersTrackingRepository;
             _alertService = alertService;
             _appSettingsRepository = appSettingsRepository;
@@ -158,7 +158,7 @@ public partial class OrderDetailsScreenViewModel : ViewModelBase
         {
             // Going back builds a new orders screen view model, which loads its list again, rather
             // than reusing an earlier instance.
-            var ordersScreenViewModel = _orderScreeViewModelFactory.CreateOrdersScreenViewModel();
+            var ordersScreenViewModel = _ordersScreenViewModelFactory.CreateOrdersScreenViewModel();
             _navigationStore.CurrentViewModel = ordersScreenViewModel;
         }
     #endregion
