@@ -12,7 +12,7 @@ using PregledArtikala.Application.Messages;
 using PregledArtikala.Application.Navigation;
 using PregledArtikala.Application.Repositories.MainDb;
 using PregledArtikala.Application.Repositories.MainDb.MainWorkflow;
-using PregledArtikala.Application.Repositories.Settigs;
+using PregledArtikala.Application.Repositories.Settings;
 using PregledArtikala.Application.Services.Licensing;
 using PregledArtikala.Application.ViewModels;
 using PregledArtikala.Application.ViewModels.Base;

@@ -11,7 +11,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using PregledArtikala.Application.Navigation;
 using PregledArtikala.Application.Repositories.MainDb.MainWorkflow;
 using PregledArtikala.Application.Repositories.PosSystemDb;
-using PregledArtikala.Application.Repositories.Settigs;
+using PregledArtikala.Application.Repositories.Settings;
 using PregledArtikala.Application.Services.Licensing;
 using PregledArtikala.Application.ViewModels.Base;
 using PregledArtikala.Entity.Models.Local;

@@ -6,7 +6,7 @@ using PregledArtikala.Application.Interfaces;
 using PregledArtikala.Application.Interfaces.Printing;
 using PregledArtikala.Application.Navigation;
 using PregledArtikala.Application.Repositories.MainDb.MainWorkflow;
-using PregledArtikala.Application.Repositories.Settigs;
+using PregledArtikala.Application.Repositories.Settings;
 using PregledArtikala.Application.Services.Licensing;
 using PregledArtikala.Application.ViewModels.Base;
 using PregledArtikala.Entity.Models.Local;

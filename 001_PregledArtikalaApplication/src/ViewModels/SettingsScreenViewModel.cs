@@ -4,7 +4,7 @@ using Microsoft.Extensions.Logging;
 using PregledArtikala.Application.Interfaces;
 using PregledArtikala.Application.Interfaces.LocalisationService;
 using PregledArtikala.Application.Interfaces.SettingsService;
-using PregledArtikala.Application.Repositories.Settigs;
+using PregledArtikala.Application.Repositories.Settings;
 using PregledArtikala.Application.ViewModels.Base;
 using PregledArtikala.Entity.DTO;
 using System;

@@ -10,7 +10,7 @@ using PregledArtikala.Application.Interfaces.SettingsService;
 using PregledArtikala.Application.Repositories.MainDb;
 using PregledArtikala.Application.Repositories.MainDb.MainWorkflow;
 using PregledArtikala.Application.Repositories.PosSystemDb;
-using PregledArtikala.Application.Repositories.Settigs;
+using PregledArtikala.Application.Repositories.Settings;
 using PregledArtikala.Data.Connections.CheckDbConnections.MainDbConnectionCheck;
 using PregledArtikala.Data.Connections.CheckDbConnections.POSSystemConnectionCheck;
 using PregledArtikala.Data.Connections.CreateDbConnections.MainAppDb;

@@ -1,6 +1,6 @@
 using Dapper;
 using PregledArtikala.Application.CreateDbConnections.MainAppDbConnection;
-using PregledArtikala.Application.Repositories.Settigs;
+using PregledArtikala.Application.Repositories.Settings;
 using PregledArtikala.Entity.DTO;
 
 namespace PregledArtikala.Data.Repositories.Settings

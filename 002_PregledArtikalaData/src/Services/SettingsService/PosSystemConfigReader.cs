@@ -1,4 +1,4 @@
-using PregledArtikala.Application.Repositories.Settigs;
+using PregledArtikala.Application.Repositories.Settings;
 
 namespace PregledArtikala.Data.Services.SettingsService;
 

@@ -1,4 +1,4 @@
-namespace PregledArtikala.Application.Repositories.Settigs
+namespace PregledArtikala.Application.Repositories.Settings
 {
     /// <summary>
     /// TryRead has two levels of absence: the tuple itself may be null, and each field may be null

@@ -1,6 +1,6 @@
 using PregledArtikala.Entity.DTO;
 
-namespace PregledArtikala.Application.Repositories.Settigs
+namespace PregledArtikala.Application.Repositories.Settings
 {
     public interface IAppSettingsRepository
     {
