@@ -1,14 +1,15 @@
 using Dapper;
+using PregledArtikala.Application.CreateDbConnections.MainAppDbConnection;
 using PregledArtikala.Application.Interfaces;
 
 namespace PregledArtikala.Data.Services;
 
 public class SqlTimeService : ITimeService
 {
-    private readonly Application.CreateDbConnections.MainAppDbConnection.IMainAppDbConnectionFactory _connectionFactory;
+    private readonly IMainAppDbConnectionFactory _connectionFactory;
     private readonly TimeZoneInfo _belgradeTimeZone;
 
-    public SqlTimeService(Application.CreateDbConnections.MainAppDbConnection.IMainAppDbConnectionFactory connectionFactory)
+    public SqlTimeService(IMainAppDbConnectionFactory connectionFactory)
     {
         _connectionFactory = connectionFactory;
         _belgradeTimeZone = TimeZoneInfo.FindSystemTimeZoneById("Central European Standard Time");

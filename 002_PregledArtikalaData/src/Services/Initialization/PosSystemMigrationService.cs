@@ -1,14 +1,15 @@
 using Dapper;
+using PregledArtikala.Application.CreateDbConnections.posSystemDbConnection;
 using PregledArtikala.Application.Interfaces.Initialization;
 
 namespace PregledArtikala.Data.Services.Initialization;
 
 public class PosSystemMigrationService : IPosSystemMigrationService
 {
-    private readonly Application.CreateDbConnections.posSystemDbConnection.IPosSystemConnectionFactory _connectionFactory;
+    private readonly IPosSystemConnectionFactory _connectionFactory;
 
     public PosSystemMigrationService(
-        Application.CreateDbConnections.posSystemDbConnection.IPosSystemConnectionFactory connectionFactory)
+        IPosSystemConnectionFactory connectionFactory)
     {
         _connectionFactory = connectionFactory;
     }

@@ -152,7 +152,7 @@ public class GeneralSettingsLocalSaveService : IGeneralSettingsLocalSaveService
 
         await UpdateJsonFileAsync(config =>
         {
-            var section = config["ApplicationSettings"] as Newtonsoft.Json.Linq.JObject ?? new Newtonsoft.Json.Linq.JObject();
+            var section = config["ApplicationSettings"] as JObject ?? new JObject();
             section["IsMainServer"] = isMainServer;
             config["ApplicationSettings"] = section;
         });

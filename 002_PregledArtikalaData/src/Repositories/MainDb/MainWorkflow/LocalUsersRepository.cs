@@ -8,7 +8,7 @@ namespace PregledArtikala.Data.Repositories.MainDb.MainWorkflow
 {
     public class LocalUsersRepository: ILocalUsersRepository
     {
-        private readonly PregledArtikala.Application.CreateDbConnections.MainAppDbConnection.IMainAppDbConnectionFactory _connectionFactory;
+        private readonly IMainAppDbConnectionFactory _connectionFactory;
 
         public LocalUsersRepository(IMainAppDbConnectionFactory connectionFactory)
         {
