@@ -24,7 +24,6 @@ public class SqlTimeService : ITimeService
         string sql = @"SELECT GETUTCDATE()";
         using var connection = _connectionFactory.Create(null);
         var dbUtcTime = await connection.QuerySingleAsync<DateTime>(sql);
-        var belgradeTime = TimeZoneInfo.ConvertTimeFromUtc(dbUtcTime, _belgradeTimeZone);
-        return belgradeTime;
+        return TimeZoneInfo.ConvertTimeFromUtc(dbUtcTime, _belgradeTimeZone);
     }
 }

@@ -41,7 +41,7 @@ namespace PregledArtikala.Data.Repositories.posSystemRepositories
                              right('00000' + substring(TableName, patindex('%[0-9]%', TableName), len(TableName)), 5)
     """, new
     {
-        WaiterId = isAdmin ? (int?)null : (int?)waiterId
+        WaiterId = isAdmin ? null : (int?)waiterId
     }, cancellationToken: ct)).ConfigureAwait(false);
         }
     }

@@ -119,11 +119,7 @@ namespace PregledArtikala.Data.Services.DataSyncService
                     _logger.LogWarning(ex, "[SYNC] Sync tick failed, retrying in 20s");
                     //THIS EVENT EXISTS JUST BECACUSE IF THERE IS NO CONNECTION OR SOMETHING IS NOT RIGHT
                     //I WANT TO TELL THE USER SOMETHING ISN'T OK
-                    var handler = DataUpdated;
-                    if(handler is not null)
-                    {
-                        handler("Sync connection error. Retrying...");
-                    }
+                    DataUpdated?.Invoke("Sync connection error. Retrying...");
 
                 }
 

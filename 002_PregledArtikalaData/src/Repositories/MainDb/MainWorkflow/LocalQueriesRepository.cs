@@ -75,7 +75,7 @@ public class LocalQueriesRepository: ILocalQueriesRepository
 
             // The total sums only lines with CalculatedOrderID = 0 and is NULL when no line
             // matches; orders with no tracking row report IsPrinted as 0.
-            var racuni = await connection.QueryAsync<OrderSummaryDTO>(
+            return await connection.QueryAsync<OrderSummaryDTO>(
                 new CommandDefinition(
                     @"
                         SELECT 
@@ -90,8 +90,6 @@ public class LocalQueriesRepository: ILocalQueriesRepository
                     cancellationToken: ct
                 )
             ).ConfigureAwait(false);
-
-            return racuni;
         }
         catch (OperationCanceledException)
         {
