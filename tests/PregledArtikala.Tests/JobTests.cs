@@ -21,11 +21,11 @@ using PregledArtikala.Host;
 
 namespace PregledArtikala.Tests;
 
-/// <summary>One test for each job (J1 to J14), through the program's own composition.</summary>
+/// <summary>One test for each job, through the program's own composition.</summary>
 public class JobTests
 {
     [Fact]
-    public async Task J1_Start_ShowsTillDatabaseSeedsSettingsAndLogin_AndAnUnreachableTillIsFatal()
+    public async Task Start_ShowsTillDatabaseSeedsSettingsAndLogin_AndAnUnreachableTillIsFatal()
     {
         using (var app = new TestApp())
         {
@@ -46,7 +46,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J2_Sync_CopiesNewRowsOnce_AndANewReceiptReachesTheOpenReceiptsScreen()
+    public async Task Sync_CopiesNewRowsOnce_AndANewReceiptReachesTheOpenReceiptsScreen()
     {
         using var app = new TestApp();
         var main = await app.StartAsync();
@@ -80,7 +80,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J3_Login_RejectsEmptyAndWrongPasswords_OpensTheShell_AndLogoutReturnsToLogin()
+    public async Task Login_RejectsEmptyAndWrongPasswords_OpensTheShell_AndLogoutReturnsToLogin()
     {
         using var app = new TestApp();
         var main = await app.StartAsync();
@@ -126,7 +126,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J4_Articles_SearchNarrowsTheList_AndTheReceiptKeepsQuantitiesAndTotal()
+    public async Task Articles_SearchNarrowsTheList_AndTheReceiptKeepsQuantitiesAndTotal()
     {
         using var app = new TestApp();
         var shell = await app.LoginAsync(await app.StartAsync(), "2222");
@@ -161,7 +161,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J5_OpenTables_AdminSeesEveryTableInNameOrder_AWaiterOnlyTheirOwn_AndOneOpens()
+    public async Task OpenTables_AdminSeesEveryTableInNameOrder_AWaiterOnlyTheirOwn_AndOneOpens()
     {
         using var app = new TestApp();
         var main = await app.StartAsync();
@@ -189,7 +189,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J6_TableCharge_TabsPerGroup_TrialRefuses_TheWaiterPrintsOnce_AnotherWaiterIsRefused()
+    public async Task TableCharge_TabsPerGroup_TrialRefuses_TheWaiterPrintsOnce_AnotherWaiterIsRefused()
     {
         using var app = new TestApp();
         var main = await app.StartAsync();
@@ -227,7 +227,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J7_J8_Receipts_ListAndDetails_PrintRefusedInTrial_ThenPrintedAndMarkedOnce()
+    public async Task Receipts_ListAndDetails_PrintRefusedInTrial_ThenPrintedAndMarkedOnce()
     {
         using var app = new TestApp();
         var shell = await app.LoginAsync(await app.StartAsync(), "2222");
@@ -259,7 +259,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J9_PrintedTotals_AWaiterSeesTheirOwnToday_AnAdminSeesEveryWaiter()
+    public async Task PrintedTotals_AWaiterSeesTheirOwnToday_AnAdminSeesEveryWaiter()
     {
         using var app = new TestApp();
         var main = await app.StartAsync();
@@ -280,7 +280,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J10_Settings_ShowsSavedValues_SavesPrinterAndLanguage_AndSkipsThePrinterPartWithoutOne()
+    public async Task Settings_ShowsSavedValues_SavesPrinterAndLanguage_AndSkipsThePrinterPartWithoutOne()
     {
         using var app = new TestApp();
         var shell = await app.LoginAsync(await app.StartAsync(), "2222");
@@ -320,7 +320,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J11_Licence_EmptyKeyIsAsked_AKeyIsRefused_AndTrialModeStays()
+    public async Task Licence_EmptyKeyIsAsked_AKeyIsRefused_AndTrialModeStays()
     {
         using var app = new TestApp();
         var shell = await app.LoginAsync(await app.StartAsync(), "2222");
@@ -339,7 +339,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J12_SetupSave_UpdatesTheSettingsInMemoryAndTheUsersFileCopiedFromTheShippedOne()
+    public async Task SetupSave_UpdatesTheSettingsInMemoryAndTheUsersFileCopiedFromTheShippedOne()
     {
         using var app = new TestApp();
         var save = app.Get<IGeneralSettingsLocalSaveService>();
@@ -358,7 +358,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_TillConfig_ReadsServerAndDatabaseFromTheFirstIni_AndIsNullWhenSomethingIsMissing()
+    public void TillConfig_ReadsServerAndDatabaseFromTheFirstIni_AndIsNullWhenSomethingIsMissing()
     {
         var folder = (string)typeof(PosSystemConfigReader).GetField("FolderPath", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
         var reader = new PosSystemConfigReader();
@@ -379,7 +379,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task J14_DatabaseTime_IsTheDatabaseUtcClockInCentralEuropeanTime()
+    public async Task DatabaseTime_IsTheDatabaseUtcClockInCentralEuropeanTime()
     {
         using var app = new TestApp();
         await app.InitializeDatabasesAsync();
